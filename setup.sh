@@ -1,7 +1,8 @@
 #!/usr/bin/env bash
 # Makes a Debian 12 machine ready to build, run and test LabelPrinter. Run as root; safe to run again.
 # Installs Mono, CUPS with the cups-pdf backend and poppler-utils, rebuilds libgdiplus with cairo text,
-# starts cupsd, adds the stand-in label printer queue and fetches the two fonts into label/.
+# starts cupsd, adds the stand-in label printer queue, fetches the two fonts into label/ and writes
+# the user.config that points the no-argument start at label/ and at that queue.
 set -euo pipefail
 here=$(cd "$(dirname "$0")" && pwd)
 queue=LabelPrinter
@@ -37,4 +38,24 @@ if [ ! -f "$here/label/BEBAS___.ttf" ] || [ ! -f "$here/label/Oswald-Light.ttf" 
   rm -rf "$fonts"
 fi
 
+# Mono reads user-scoped settings from this file, named after the exe's absolute path.
+exe="$here/src/bin/Debug/net48/LabelPrinter.exe"
+conf="$HOME/.local/share/LabelPrinter/LabelPrinter.exe_Url_$(printf '%s' "file://$exe" | sha1sum | cut -d' ' -f1)"
+mkdir -p "$conf"
+cat > "$conf/user.config" <<EOF
+<?xml version="1.0" encoding="utf-8"?>
+<configuration>
+  <configSections>
+    <sectionGroup name="userSettings" type="System.Configuration.UserSettingsGroup, System, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b77a5c561934e089">
+      <section name="LabelPrinter.Settings1" type="System.Configuration.ClientSettingsSection, System, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b77a5c561934e089" allowExeDefinition="MachineToLocalUser" requirePermission="false" />
+    </sectionGroup>
+  </configSections>
+  <userSettings>
+    <LabelPrinter.Settings1>
+      <setting name="path" serializeAs="String"><value>$here/label/</value></setting>
+      <setting name="Printer_Name" serializeAs="String"><value>$queue</value></setting>
+    </LabelPrinter.Settings1>
+  </userSettings>
+</configuration>
+EOF
 echo "setup done: queue $queue, label root $here/label/"

@@ -103,6 +103,20 @@ namespace LabelPrinter.Tests
         }
 
         [Fact]
+        public void PrintsSampleLabelWithNoArguments()
+        {
+            var folder = Path.Combine(Repo, "label");
+            var label = Print(folder);
+
+            Assert.Equal(0, label.Exit);
+            Assert.Matches(@"Page size:\s+288 x 144 pts", Info(label.Pdf));
+            var text = Text(label.Pdf);
+            foreach (var s in new[] { "Item Description", "Price: 10,000 L.L.", "Discount: 10 %", "New Price: 5,000 L.L.", "COLOR: RED" })
+                Assert.Contains(s, text);
+            Assert.Equal("New Price: 5,000 L.L.", File.ReadLines(Path.Combine(folder, "log.txt")).Last());
+        }
+
+        [Fact]
         public void DrawsFieldOnlyWhenItsFlagIsOne()
         {
             var text = Text(Print(Repo, Args(NewRoot(), store: "2#0#0#12#My Store", size: "0#150#0#8#SIZE: M")).Pdf);
