@@ -172,7 +172,7 @@ namespace LabelPrinter
                 item_new_price_x = short.Parse(item_new_price_params[1]);
                 item_new_price_y = short.Parse(item_new_price_params[2]);
                 item_new_price = item_new_price_params[4];
-                item_new_price_font_size = short.Parse(discount_params[3]);
+                item_new_price_font_size = short.Parse(item_new_price_params[3]);
 
 				Copies = short.Parse(args[8]);
 

@@ -1,7 +1,9 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
 
@@ -78,6 +80,20 @@ namespace LabelPrinter.Tests
             foreach (var s in new[] { "My Store", "Blue T-Shirt", "Price: 20,000 L.L.", "Discount: 25 %", "New Price: 15,000 L.L.", "SIZE: M", "COLOR: BLUE" })
                 Assert.Contains(s, text);
             Assert.Contains(" image ", Run("pdfimages", "/", "-list", label.Pdf).Output);
+        }
+
+        [Fact]
+        public void DrawsNewPriceInItsOwnFontSize()
+        {
+            var pdf = Print(Repo, Args(NewRoot(), discount: "1#0#75#8#25", newPrice: "1#0#90#16#New Price: 15,000 L.L.")).Pdf;
+            var words = Run("pdftotext", "/", "-bbox", pdf, "-").Output;
+            double Height(string word)
+            {
+                var box = Regex.Match(words, $"yMin=\"([0-9.]+)\" xMax=\"[0-9.]+\" yMax=\"([0-9.]+)\">{word}<").Groups;
+                return double.Parse(box[2].Value, CultureInfo.InvariantCulture) - double.Parse(box[1].Value, CultureInfo.InvariantCulture);
+            }
+
+            Assert.InRange(Height("New") / Height("Discount:"), 1.9, 2.1);
         }
 
         [Fact]
