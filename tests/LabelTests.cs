@@ -74,8 +74,9 @@ namespace LabelPrinter.Tests
 
             Assert.Equal(0, label.Exit);
             // The queue's default label is 2*1: the "4*2" prefix picked this size.
-            Assert.Matches(@"Page size:\s+288 x 144 pts", Info(label.Pdf));
-            Assert.Matches(@"Pages:\s+2\n", Info(label.Pdf));
+            var info = Info(label.Pdf);
+            Assert.Matches(@"Page size:\s+288 x 144 pts", info);
+            Assert.Matches(@"Pages:\s+2\n", info);
             var text = Text(label.Pdf);
             foreach (var s in new[] { "My Store", "Blue T-Shirt", "Price: 20,000 L.L.", "Discount: 25 %", "New Price: 15,000 L.L.", "SIZE: M", "COLOR: BLUE" })
                 Assert.Contains(s, text);
