@@ -290,6 +290,7 @@ namespace LabelPrinter
 					// The image is drawn at its own size, with its top-left corner at the barcode
 					// position.
 					e1.Graphics.DrawImage(img, barcode_position_x, barcode_position_y);
+					img.Dispose();
 				});
 			try
 			{
