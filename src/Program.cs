@@ -19,8 +19,8 @@ namespace LabelPrinter
             
             string FullRoot = "";
 
-            string printer_parameters = "";
-            string label_params = "";
+            string paper_name_prefix = "";
+            string printer_name = "";
 
             string store_name;
             string item_description;
@@ -98,8 +98,8 @@ namespace LabelPrinter
             if (args.Length > 0)
 			{
 				FullRoot = args[0];
-				printer_parameters = args[1];
-				label_params = args[2];
+				paper_name_prefix = args[1];
+				printer_name = args[2];
 				store_name_parameters = args[3];
 				description_parameters = args[4];
                 price_parameters = args[5];
@@ -181,8 +181,8 @@ namespace LabelPrinter
 			else
 			{
 				FullRoot = Settings1.Default.path;
-				printer_parameters = "4*2";
-				label_params = Settings1.Default.Printer_Name;
+				paper_name_prefix = "4*2";
+				printer_name = Settings1.Default.Printer_Name;
 				barcode_path = "./5054598263625.jpg";
 				Copies = 1;
 			}
@@ -199,13 +199,13 @@ namespace LabelPrinter
             
             
 
-			p.PrinterSettings.PrinterName = label_params;
+			p.PrinterSettings.PrinterName = printer_name;
 
 			// Every paper whose name starts with the prefix is assigned, so the last match wins.
 			// With no match, the printer's default paper stays.
 			foreach (PaperSize ps in p.PrinterSettings.PaperSizes)
 			{
-				if (ps.PaperName.StartsWith(printer_parameters))
+				if (ps.PaperName.StartsWith(paper_name_prefix))
 				{
 					p.DefaultPageSettings.PaperSize = ps;
 				}
