@@ -271,21 +271,21 @@ namespace LabelPrinter
 					// The two 180-degree rotations cancel out, so the image is drawn in its file
 					// orientation.
 					img.RotateFlip(RotateFlipType.Rotate180FlipNone);
-					float rw = (float)1;
-					float x = (float)0;
-					float ws = (e1.PageBounds.Width - (1 * x));
-					float hs = (e1.PageBounds.Height - (1 * x));
-					if (!(img.Width < img.Height))
+					float scale = 1;
+					float margin = 0;
+					float available_width = e1.PageBounds.Width - margin;
+					float available_height = e1.PageBounds.Height - margin;
+					if (img.Width >= img.Height)
 					{
-						rw = ws / (float)(img.Width);
+						scale = available_width / img.Width;
 					}
 					if (img.Width < img.Height)
 					{
-						rw = (float)img.Height / hs;
+						scale = img.Height / available_height;
 					}
 
-					float new_width = ws;
-					float new_height = (img.Height * rw);
+					float new_width = available_width;
+					float new_height = img.Height * scale;
 					img.RotateFlip(RotateFlipType.Rotate180FlipNone);
 					// The image is drawn at its own size, with its top-left corner at the barcode
 					// position.
