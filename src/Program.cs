@@ -138,7 +138,7 @@ namespace LabelPrinter
                 store_name_enabled = short.Parse(store_name_params[0]);
                 
 
-                /*item_descritption*/
+                /*item_description*/
                 string[] item_description_params=description_parameters.Split('#');
                 
                 item_description = item_description_params[4];
